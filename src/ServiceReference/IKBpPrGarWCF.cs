@@ -16,6 +16,7 @@ namespace ProgramGateway.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKBpPrGarWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKBpPrGarWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKBpPrGarWCF/AS_GetParams", ReplyAction="http://kactus/IKBpPrGarWCF/AS_GetParamsResponse")]

@@ -6,12 +6,15 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+using System.Threading;
 using System.Xml;
 using Mono.Data.Sqlite;
 using ProgramGateway.ServiceReference;
 
-[ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
+[ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
 class AppServer : IKBpPrGarWCF
 {
     static readonly object dbLock = new object();
@@ -29,6 +32,12 @@ class AppServer : IKBpPrGarWCF
         binding.MaxReceivedMessageSize = int.MaxValue;
         binding.ReaderQuotas = XmlDictionaryReaderQuotas.Max;
         ServiceHost host = new ServiceHost(typeof(AppServer));
+        // Every desktop client keeps its session open, and a thread with it; Mono's default allows
+        // only ten sessions.
+        ThreadPool.SetMinThreads(100, 100);
+        ServiceThrottlingBehavior throttle = new ServiceThrottlingBehavior();
+        throttle.MaxConcurrentSessions = throttle.MaxConcurrentInstances = 1000;
+        host.Description.Behaviors.Add(throttle);
         ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IKBpPrGarWCF), binding, "net.tcp://localhost:" + args[0] + "/");
         foreach (OperationDescription op in endpoint.Contract.Operations)
         {
@@ -36,6 +45,7 @@ class AppServer : IKBpPrGarWCF
             op.Behaviors.Add(new ArraySerializerBehavior(op));
         }
         host.Open();
+        foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers) dispatcher.ErrorHandlers.Add(new FaultReply());
         Console.WriteLine("listening on port " + args[0]);
         Console.In.ReadToEnd();
         host.Abort();
@@ -46,9 +56,26 @@ class AppServer : IKBpPrGarWCF
     {
         public ArraySerializerBehavior(OperationDescription op) : base(op) { }
 
-        public override XmlObjectSerializer CreateSerializer(Type type, XmlDictionaryString name, XmlDictionaryString ns, IList<Type> knownTypes)
+        public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
         {
             return base.CreateSerializer(type, name, ns, new List<Type>(knownTypes) { typeof(object[]) });
+        }
+    }
+
+    // Mono's own fault reply carries no RelatesTo, so the client never matches it to its request;
+    // this one does, and carries the exception's message.
+    class FaultReply : IErrorHandler
+    {
+        public bool HandleError(Exception error)
+        {
+            return false;
+        }
+
+        public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+        {
+            if (OperationContext.Current == null) return;
+            fault = Message.CreateMessage(version, FaultCode.CreateReceiverFaultCode("InternalServiceFault", "http://kactus"), error.Message, null);
+            fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
         }
     }
 
