@@ -70,7 +70,7 @@ namespace ProgramGateway
         /// Builds the channel again from the last endpoint values and repeats the last sign-in with
         /// its stored input, so the retried call runs in a new session. Calls that need a session
         /// cannot run on the new channel without this sign-in. A login result of 1 is raised as a
-        /// COMException that carries the server's error text.
+        /// COMException that carries the login's error text.
         /// </summary>
         void InicializaServer()
         {
@@ -82,13 +82,17 @@ namespace ProgramGateway
         }
         /// <summary>
         /// The values are kept so that InicializaServer can reconnect to the same endpoint after a
-        /// dropped session.
+        /// dropped session. The previous channel, often faulted, is aborted to release it.
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+            {
+                ((System.ServiceModel.ICommunicationObject)com).Abort();
+            }
             com = new ServiceWrapper<IKBpPrGarWCF>(valueA, valueB).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -375,17 +379,17 @@ namespace ProgramGateway
             }
             catch (CommunicationException ce)
             {
-                // Communication failures and timeouts do not throw here. They return 0, with 0 as
-                // the output and the exception text as the error.
+                // Communication failures and timeouts do not throw here. They return 1, as a refused
+                // sign-in does, with 0 as the output and the exception text as the error.
                 p_data_out = 0;
                 p_txtError = ce.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException toe)
             {
                 p_data_out = 0;
                 p_txtError = toe.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

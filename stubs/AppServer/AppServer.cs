@@ -15,7 +15,7 @@ using Mono.Data.Sqlite;
 using ProgramGateway.ServiceReference;
 
 [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
-class AppServer : IKBpPrGarWCF
+class AppServer : IKBpPrGarWCF, IDisposable
 {
     static readonly object dbLock = new object();
     static SqliteConnection db;
@@ -77,6 +77,12 @@ class AppServer : IKBpPrGarWCF
             fault = Message.CreateMessage(version, FaultCode.CreateReceiverFaultCode("InternalServiceFault", "http://kactus"), error.Message, null);
             fault.Headers.RelatesTo = OperationContext.Current.IncomingMessageHeaders.MessageId;
         }
+    }
+
+    // WCF disposes the instance when its session ends.
+    public void Dispose()
+    {
+        Console.WriteLine("session ended " + signedIn + " " + company);
     }
 
     // Writes the call's line, then refuses it in a session that has not signed in.

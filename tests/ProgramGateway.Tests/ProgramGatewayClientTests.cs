@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Xunit;
 
 namespace ProgramGateway.Tests
@@ -43,7 +44,7 @@ namespace ProgramGateway.Tests
             Assert.Equal(1, Connected().ProgramLogin(new object[] { ServerFixture.User, "wrong" }, out _, out string refusal));
             Assert.Equal("User or password is not valid", refusal);
 
-            Assert.Equal(0, Connected("1").ProgramLogin(new object[] { ServerFixture.User, ServerFixture.Password }, out dataOut, out string error));
+            Assert.Equal(1, Connected("1").ProgramLogin(new object[] { ServerFixture.User, ServerFixture.Password }, out dataOut, out string error));
             Assert.Equal(0, dataOut);
             Assert.NotEmpty(error);
         }
@@ -110,6 +111,10 @@ namespace ProgramGateway.Tests
             Assert.Equal(3, gateway.GenerarRMT(new object[] { 1, 2, 3 }));
             Assert.Equal(1, gateway.Generic(DBNull.Value, out object dataOut));
             Assert.Equal(new object[] { "" }, dataOut);
+
+            // Connecting again releases the previous session.
+            gateway.Set_Appserver("localhost", server.Port);
+            Assert.True(SpinWait.SpinUntil(() => server.Printed("session ended admin C01"), TimeSpan.FromSeconds(10)));
         }
 
         [Fact]
@@ -143,7 +148,7 @@ namespace ProgramGateway.Tests
         [Fact]
         public void AfterARestart_OtherCallsReportTheFailure()
         {
-            ProgramGatewayClient generic = SignedIn(), date = SignedIn(), execute = SignedIn(), refused = SignedIn();
+            ProgramGatewayClient generic = SignedIn(), date = SignedIn(), execute = SignedIn(), refused = SignedIn(), retry = SignedIn();
             server.Restart("changed");
             object owner = null, parameters = new object[0];
             try
@@ -155,6 +160,9 @@ namespace ProgramGateway.Tests
                 Assert.DoesNotContain(Inactivity, Assert.Throws<COMException>(() => execute.AS_Execute("T", "SELECT 1", ref parameters, ref owner)).Message);
                 Assert.Equal("User or password is not valid", Assert.Throws<COMException>(() => refused.EjecutarSQL(new object[] { "SELECT 1" }, out _, out _)).Message);
                 generic.Dispose();
+                // A sign-in that cannot reach the server stops the retry.
+                server.Dispose();
+                Assert.Throws<COMException>(() => retry.AS_GetProviderNames());
             }
             finally
             {
