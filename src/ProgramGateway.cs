@@ -14,7 +14,7 @@ namespace ProgramGateway
     [Guid("1F87C4E2-2330-4C84-A547-F904C13890B6")]
     public interface IProgramGateway
     {
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String host, String port);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
@@ -59,8 +59,8 @@ namespace ProgramGateway
         object g_data_out;
         string g_Txterror;
 
-        String g_valueA;
-        String g_valueB;
+        String g_host;
+        String g_port;
 
         public ProgramGatewayClient()
         {
@@ -74,7 +74,7 @@ namespace ProgramGateway
         /// </summary>
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -84,16 +84,16 @@ namespace ProgramGateway
         /// The values are kept so that InicializaServer can reconnect to the same endpoint after a
         /// dropped session. The previous channel, often faulted, is aborted to release it.
         /// </summary>
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String host, String port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             if (com != null)
             {
                 ((System.ServiceModel.ICommunicationObject)com).Abort();
             }
-            com = new ServiceWrapper<IKBpPrGarWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKBpPrGarWCF>(host, port).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {
