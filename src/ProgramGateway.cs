@@ -562,18 +562,16 @@ namespace ProgramGateway
         }
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out String pStError)
         {
-            object[] DaTosInG;
-            object[] DaTosout;
-            object[] aDatIn;
-            object[] aDatOut;
+            object[] dataIn;
+            object[] dataOut;
             int result;
             try
             {
                 // This is the only non-provider call here that reconnects and retries after a
                 // dropped session or a timeout.
-                DaTosInG = (object[])pDataIN;
-                result = com.EjecutarSQL(DaTosInG, out DaTosout, out pStError);
-                pDataOUT = DaTosout;
+                dataIn = (object[])pDataIN;
+                result = com.EjecutarSQL(dataIn, out dataOut, out pStError);
+                pDataOUT = dataOut;
                 return result;
             }
             catch (FaultException fe)
@@ -585,18 +583,18 @@ namespace ProgramGateway
                 // Reconnect and sign in again, then cast the input again and retry once. If the
                 // retry fails, the exception escapes this block without being wrapped.
                 InicializaServer();
-                aDatIn = (object[])pDataIN;
-                result = com.EjecutarSQL(aDatIn, out aDatOut, out pStError);
-                pDataOUT = aDatOut;
+                dataIn = (object[])pDataIN;
+                result = com.EjecutarSQL(dataIn, out dataOut, out pStError);
+                pDataOUT = dataOut;
                 return result;
             }
             catch (TimeoutException)
             {
                 // A timeout gets the same single retry after signing in again.
                 InicializaServer();
-                aDatIn = (object[])pDataIN;
-                result = com.EjecutarSQL(aDatIn, out aDatOut, out pStError);
-                pDataOUT = aDatOut;
+                dataIn = (object[])pDataIN;
+                result = com.EjecutarSQL(dataIn, out dataOut, out pStError);
+                pDataOUT = dataOut;
                 return result;
             }
             catch (Exception ex)
