@@ -57,7 +57,7 @@ namespace ProgramGateway
         String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         object g_data_in;
         object g_data_out;
-        string g_Txterror;
+        string g_txtError;
 
         String g_host;
         String g_port;
@@ -75,9 +75,9 @@ namespace ProgramGateway
         void InicializaServer()
         {
             Set_Appserver(g_host, g_port);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_txtError) == 1)
             {
-                throw new COMException(g_Txterror);
+                throw new COMException(g_txtError);
             }
         }
         /// <summary>
@@ -91,7 +91,7 @@ namespace ProgramGateway
 
             if (com != null)
             {
-                ((System.ServiceModel.ICommunicationObject)com).Abort();
+                ((ICommunicationObject)com).Abort();
             }
             com = new ServiceWrapper<IKBpPrGarWCF>(host, port).Channel;
         }
@@ -171,7 +171,7 @@ namespace ProgramGateway
             object[] p;
             // An array is passed through unchanged. A single value such as 5 is sent as { 5 }, and
             // DBNull is sent as { "" }.
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 p = (object[])Params;
             }
@@ -609,13 +609,13 @@ namespace ProgramGateway
             {
                 // A faulted channel cannot be closed cleanly, because Close throws in that state.
                 // Abort releases it instead.
-                if (((System.ServiceModel.IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
-                    ((System.ServiceModel.IClientChannel)com).Abort();
+                    ((IClientChannel)com).Abort();
                 }
                 else
                 {
-                    ((System.ServiceModel.ICommunicationObject)com).Close();
+                    ((ICommunicationObject)com).Close();
                 }
             }
         }
